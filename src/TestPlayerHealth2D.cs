@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 
-public sealed class TestPlayerHealth2D : MonoBehaviour
+public sealed class TestPlayerHealth2D : MonoBehaviour, IDamageReceiver2D
 {
     [SerializeField] private int maxHealth = 3;
     [SerializeField] private int currentHealth = 3;
@@ -31,6 +31,11 @@ public sealed class TestPlayerHealth2D : MonoBehaviour
         {
             EndGame();
         }
+    }
+
+    public void ReceiveDamage(DamageHit2D hit)
+    {
+        TakeDamage(hit.Amount);
     }
 
     private void EndGame()
