@@ -1,0 +1,49 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>The rigidbody test player of scene 1, on its spring stick.</summary>
+public class RigidbodyPlayerTests
+{
+    [Fact]
+    public void RidesItsSpringStickJumpsOnReleaseTiltsToLeanKeysAndTurnsBackUpright()
+    {
+        Play.Load(1);
+        GameObject.Find("Saw").SetActive(false);
+        GameObject.Find("Wall Shooter").SetActive(false);
+        Transform player = GameObject.Find("Test Player").transform;
+        var body = player.GetComponent<Rigidbody2D>();
+        Play.Run(1.5f);
+        float floorTop = -3f + 0.175f;
+        Assert.InRange(player.position.y - floorTop, 1.5f, 2.5f);
+        Assert.InRange(Play.Tilt("Test Player"), -1f, 1f);
+
+        Play.Keys.wKey.isPressed = true;
+        Play.Run(0.3f);
+        float chargedY = player.position.y;
+        Play.Keys.wKey.isPressed = false;
+        Play.Run(0.3f);
+        Assert.True(player.position.y > chargedY + 3f);
+        Play.Run(2.5f);
+        Assert.InRange(player.position.y - floorTop, 1.5f, 2.5f);
+
+        Play.Keys.aKey.isPressed = true;
+        Play.Run(0f);
+        Play.Run(0f);
+        Play.Keys.aKey.isPressed = false;
+        Assert.True(body.angularVelocity > 100f);
+
+        Play.Load(1);
+        GameObject.Find("Saw").SetActive(false);
+        GameObject.Find("Wall Shooter").SetActive(false);
+        Play.Run(1.5f);
+        player = GameObject.Find("Test Player").transform;
+        body = player.GetComponent<Rigidbody2D>();
+        player.rotation = Quaternion.Euler(0f, 0f, 2f);
+        for (int frame = 0; frame < 10 && body.angularVelocity == 0f; frame++)
+        {
+            Play.Run(0f);
+        }
+
+        Assert.True(body.angularVelocity < 0f);
+    }
+}
