@@ -132,7 +132,7 @@ internal static class Program
             bool knockedOut = player.TryGetComponent(out PogoJSPhysics pogo)
                 && (bool)typeof(PogoJSPhysics).GetField("isKnockedOut", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pogo);
             Console.WriteLine($"{player.name} at ({F(body.position.x)}, {F(body.position.y)}) angle {F(body.eulerAngles.z)} health {player.CurrentHealth}"
-                + $" hearts [{hearts}]" + (knockedOut ? " knocked out" : string.Empty));
+                + $" hearts [{hearts}]" + (knockedOut ? " knocked out" : " not knocked out"));
         }
 
         Console.WriteLine($"one-way platforms {Count<OneWayPlatform2D>()}, crumbling platforms {Count<CrumblingPlatform2D>()}, saws {Count<SawHazard2D>()},"

@@ -1,7 +1,6 @@
 // Stand-in for Unity's math types (Vector2, Vector3, Quaternion, Mathf, Color, Bounds, LayerMask,
 // Random) with the members, operators and conversions the game's scripts use.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
