@@ -17,6 +17,7 @@ namespace UnityEngine
         internal static int hold;
         private static readonly List<Object> doomed = new List<Object>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly Dictionary<Type, int> executionOrders = new Dictionary<Type, int>();
         private static double fixedAccumulator;
         internal static int frame;
 
@@ -202,7 +203,17 @@ namespace UnityEngine
 
         private static IEnumerable<Behaviour> Ordered(IEnumerable<Behaviour> behaviours)
         {
-            return behaviours.OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).ToArray();
+            return behaviours.OrderBy(b => ExecutionOrder(b.GetType())).ToArray();
+        }
+
+        private static int ExecutionOrder(Type type)
+        {
+            if (!executionOrders.TryGetValue(type, out int order))
+            {
+                order = executionOrders[type] = type.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+            }
+
+            return order;
         }
 
         /// <summary>Start runs once, before the object's first FixedUpdate or Update.</summary>
