@@ -201,7 +201,7 @@ namespace UnityEngine
             }
         }
 
-        private static IEnumerable<Behaviour> Ordered(IEnumerable<Behaviour> behaviours)
+        private static Behaviour[] Ordered(IEnumerable<Behaviour> behaviours)
         {
             return behaviours.OrderBy(b => ExecutionOrder(b.GetType())).ToArray();
         }
@@ -220,7 +220,7 @@ namespace UnityEngine
         private static void RunStarts()
         {
             Behaviour[] due;
-            while ((due = Ordered(Live<Behaviour>().Where(b => b.awoken && !b.started)).ToArray()).Length > 0)
+            while ((due = Ordered(Live<Behaviour>().Where(b => b.awoken && !b.started))).Length > 0)
             {
                 foreach (Behaviour behaviour in due)
                 {

@@ -426,7 +426,7 @@ namespace UnityEngine
 
         public bool isActiveAndEnabled
         {
-            get { return enabled && IsLive; }
+            get { return IsLive; }
         }
 
         internal override bool IsLive
