@@ -123,7 +123,6 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        public Vector2 point { get; internal set; }
         /// <summary>Points from the other collider towards the one that receives the message.</summary>
         public Vector2 normal { get; internal set; }
     }
@@ -403,8 +402,8 @@ namespace UnityEngine
                         normal = Vector2.up;
                     }
 
-                    Tell(a, new Collision2D(b, new ContactPoint2D { point = point, normal = normal }), message);
-                    Tell(b, new Collision2D(a, new ContactPoint2D { point = point, normal = -normal }), message);
+                    Tell(a, new Collision2D(b, new ContactPoint2D { normal = normal }), message);
+                    Tell(b, new Collision2D(a, new ContactPoint2D { normal = -normal }), message);
                 }
             }
 

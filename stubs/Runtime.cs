@@ -11,7 +11,7 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
     }
 
     public static class Debug
@@ -113,9 +113,9 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Always orthographic, as the game's camera is.</summary>
     public sealed class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
         public float aspect = 16f / 9f;
 

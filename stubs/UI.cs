@@ -12,8 +12,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
     public abstract class UnityEventBase
     {
     }
@@ -41,26 +39,11 @@ namespace UnityEngine.Events
         }
     }
 
+    /// <summary>No script adds a listener to this kind of event, so an invoke reaches none.</summary>
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        private readonly List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
-
-        public void AddListener(UnityAction<T0, T1> call)
-        {
-            calls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            calls.RemoveAll(c => c == call);
-        }
-
         public void Invoke(T0 arg0, T1 arg1)
         {
-            foreach (UnityAction<T0, T1> call in calls.ToArray())
-            {
-                call(arg0, arg1);
-            }
         }
     }
 }
