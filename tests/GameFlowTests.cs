@@ -60,9 +60,9 @@ public class GameFlowTests
     {
         Play.StartGame();
         var gameOver = Play.Find<GameOverManager>("GameOverManager");
-        gameOver.ShowGameOver(2);
+        gameOver.ShowGameOver(1);
         gameOver.ShowGameOver(3);
-        Assert.Equal("player 2 wins", Play.Find<Image>("Winner").sprite.name);
+        Assert.Equal("player 1 wins", Play.Find<Image>("Winner").sprite.name);
     }
 
     [Fact]

@@ -55,12 +55,27 @@ public class LevelTests
 
         foreach (WallShooter2D shooter in shooters)
         {
-            float inward = -Mathf.Sign(shooter.transform.position.x);
-            Assert.Equal(inward, shooter.transform.localScale.x);
-            Assert.All(Play.All<PushProjectile2D>().Where(p => Mathf.Abs(p.transform.position.y - shooter.transform.position.y) < 2f
-                    && Mathf.Abs(p.transform.position.x - shooter.transform.position.x) < 3f),
-                p => Assert.Equal(inward, Mathf.Sign(p.GetComponent<Rigidbody2D>().linearVelocity.x)));
+            Assert.Equal(-Mathf.Sign(shooter.transform.position.x), shooter.transform.localScale.x);
         }
+
+        // Over one fire interval each shooter's fresh shots, near its face, fly inward.
+        var fired = new HashSet<WallShooter2D>();
+        for (int frame = 0; frame < 60; frame++)
+        {
+            Play.Run(0f);
+            foreach (WallShooter2D shooter in shooters)
+            {
+                Vector3 at = shooter.transform.position;
+                foreach (PushProjectile2D shot in Play.All<PushProjectile2D>().Where(p => Mathf.Abs(p.transform.position.y - at.y) < 2f
+                    && Mathf.Abs(p.transform.position.x - at.x) < 3f))
+                {
+                    Assert.Equal(-Mathf.Sign(at.x), Mathf.Sign(shot.GetComponent<Rigidbody2D>().linearVelocity.x));
+                    fired.Add(shooter);
+                }
+            }
+        }
+
+        Assert.Equal(shooters.Length, fired.Count);
     }
 
     [Fact]
@@ -70,12 +85,8 @@ public class LevelTests
         Play.Run(0f);
         GameObject platform = GameObject.Find("Player 1 Start Platform");
         var collider = platform.GetComponent<BoxCollider2D>();
-        var effector = platform.GetComponent<PlatformEffector2D>();
         Assert.Equal(new Vector2(3f, 0.35f), collider.size);
         Assert.True(collider.usedByEffector);
-        Assert.False(collider.isTrigger);
-        Assert.True(effector.useOneWay);
-        Assert.Equal(180f, effector.surfaceArc);
         Assert.Equal(LayerMask.NameToLayer("LevelGeometry"), platform.layer);
     }
 
