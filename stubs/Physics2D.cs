@@ -1,6 +1,6 @@
 // Stand-in for Unity's 2D physics: colliders as axis-aligned boxes and circles, the queries the
-// scripts make, rigidbodies moved by gravity, forces and velocity, and collision messages. There is
-// no collision response: nothing is pushed out of anything.
+// scripts make, rigidbodies moved by gravity, forces and velocity, and collision messages. The only
+// collision response is a dynamic body pushed out of what has no dynamic body, with no bounce.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,17 +40,13 @@ namespace UnityEngine
         public bool usedByEffector;
         public LayerMask excludeLayers;
 
-        /// <summary>The world box: position, plus the scaled offset, the scaled size or radius around it.</summary>
+        /// <summary>
+        /// The axis-aligned world box around the shape: the offset scaled and turned with the
+        /// transform, and around it the turned corners or the radius.
+        /// </summary>
         public Bounds bounds => new Bounds(Center, HalfSize * 2f);
 
-        internal Vector2 Center
-        {
-            get
-            {
-                Vector3 scale = transform.lossyScale;
-                return (Vector2)transform.position + new Vector2(offset.x * scale.x, offset.y * scale.y);
-            }
-        }
+        internal Vector2 Center => transform.TransformPoint(offset);
 
         internal abstract Vector2 HalfSize { get; }
 
@@ -77,7 +73,11 @@ namespace UnityEngine
             get
             {
                 Vector3 scale = transform.lossyScale;
-                return new Vector2(size.x * Mathf.Abs(scale.x), size.y * Mathf.Abs(scale.y)) * 0.5f;
+                Vector2 half = new Vector2(size.x * Mathf.Abs(scale.x), size.y * Mathf.Abs(scale.y)) * 0.5f;
+                float radians = transform.rotation.eulerAngles.z * Mathf.Deg2Rad;
+                float cos = Mathf.Abs(Mathf.Cos(radians));
+                float sin = Mathf.Abs(Mathf.Sin(radians));
+                return new Vector2((half.x * cos) + (half.y * sin), (half.x * sin) + (half.y * cos));
             }
         }
     }
@@ -360,18 +360,32 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The physics step after FixedUpdate: moves the bodies, then sends OnCollisionEnter2D on the
-        /// first step two colliders touch and OnCollisionStay2D on each further step.
+        /// The physics step after FixedUpdate: moves the bodies, pushes each dynamic body out of what
+        /// has no dynamic body, then sends OnCollisionEnter2D on the first step two colliders touch
+        /// and OnCollisionStay2D on each further step.
         /// </summary>
         internal static void Simulate(float dt)
         {
+            Collider2D[] colliders = Engine.Live<Collider2D>().Where(c => !c.isTrigger).ToArray();
+            Rigidbody2D[] bodies = colliders.Select(c => c.attachedRigidbody).ToArray();
+            bool[] dynamic = bodies.Select(b => b != null && b.bodyType == RigidbodyType2D.Dynamic).ToArray();
+            float[] bottomsBefore = colliders.Select(c => c.bounds.min.y).ToArray();
             foreach (Rigidbody2D body in Engine.Live<Rigidbody2D>().ToArray())
             {
                 body.Step(dt);
             }
 
-            Collider2D[] colliders = Engine.Live<Collider2D>().Where(c => !c.isTrigger).ToArray();
-            Rigidbody2D[] bodies = colliders.Select(c => c.attachedRigidbody).ToArray();
+            for (int i = 0; i < colliders.Length; i++)
+            {
+                for (int j = 0; j < colliders.Length; j++)
+                {
+                    if (dynamic[i] && !dynamic[j] && Pairs(colliders[i], colliders[j]))
+                    {
+                        PushOut(bodies[i], colliders[i], colliders[j], bottomsBefore[i]);
+                    }
+                }
+            }
+
             var now = new HashSet<(Collider2D, Collider2D)>();
             for (int i = 0; i < colliders.Length; i++)
             {
@@ -380,10 +394,7 @@ namespace UnityEngine
                     Collider2D a = colliders[i];
                     Collider2D b = colliders[j];
                     bool reports = (bodies[i] != null && bodies[i].ReportsContacts) || (bodies[j] != null && bodies[j].ReportsContacts);
-                    if (!reports || (bodies[i] != null && bodies[i] == bodies[j])
-                        || (a.excludeLayers.value & (1 << b.gameObject.layer)) != 0
-                        || (b.excludeLayers.value & (1 << a.gameObject.layer)) != 0
-                        || !a.IsLive || !b.IsLive || !Touch(a, b))
+                    if (!reports || (bodies[i] != null && bodies[i] == bodies[j]) || !Pairs(a, b) || !Touch(a, b))
                     {
                         continue;
                     }
@@ -408,6 +419,59 @@ namespace UnityEngine
             }
 
             touching = now;
+        }
+
+        /// <summary>Two live colliders that neither excludes by layer.</summary>
+        private static bool Pairs(Collider2D a, Collider2D b)
+        {
+            return (a.excludeLayers.value & (1 << b.gameObject.layer)) == 0
+                && (b.excludeLayers.value & (1 << a.gameObject.layer)) == 0
+                && a.IsLive && b.IsLive;
+        }
+
+        /// <summary>
+        /// Moves the body out along the axis where the two boxes overlap least and takes away its
+        /// velocity into that surface, and its spin, which the contact stops. A one-way platform
+        /// pushes only up, and only a body whose bottom was at or above its top when the step began.
+        /// </summary>
+        private static void PushOut(Rigidbody2D body, Collider2D collider, Collider2D surface, float bottomBefore)
+        {
+            Bounds a = collider.bounds;
+            Bounds b = surface.bounds;
+            float up = b.max.y - a.min.y;
+            float down = a.max.y - b.min.y;
+            float right = b.max.x - a.min.x;
+            float left = a.max.x - b.min.x;
+            float least = Math.Min(Math.Min(up, down), Math.Min(right, left));
+            if (least <= 0f)
+            {
+                return;
+            }
+
+            Vector2 push;
+            if (surface.usedByEffector && surface.TryGetComponent(out PlatformEffector2D effector) && effector.useOneWay)
+            {
+                if (bottomBefore < b.max.y - 0.01f)
+                {
+                    return;
+                }
+
+                push = new Vector2(0f, up);
+            }
+            else
+            {
+                push = least == up ? new Vector2(0f, up) : least == down ? new Vector2(0f, -down) : least == right ? new Vector2(right, 0f) : new Vector2(-left, 0f);
+            }
+
+            body.transform.position += (Vector3)push;
+            Vector2 normal = push.normalized;
+            float into = Vector2.Dot(body.linearVelocity, normal);
+            if (into < 0f)
+            {
+                body.linearVelocity -= normal * into;
+            }
+
+            body.angularVelocity = 0f;
         }
 
         /// <summary>Collision messages reach every script on the object, as in Unity even a disabled one.</summary>

@@ -46,4 +46,18 @@ public class RigidbodyPlayerTests
 
         Assert.True(body.angularVelocity < 0f);
     }
+
+    [Fact]
+    public void TippedItLiesOnTheFloorAndDoesNotFallThrough()
+    {
+        Play.Load(1);
+        GameObject.Find("Saw").SetActive(false);
+        GameObject.Find("Wall Shooter").SetActive(false);
+        Transform player = GameObject.Find("Test Player").transform;
+        player.rotation = Quaternion.Euler(0f, 0f, 135f);
+        Play.Run(3f);
+        // Upside down on a corner, the 0.8 box's centre is 0.28 below the pivot and the corner 0.57 below that.
+        Assert.InRange(player.position.y - (-3f + 0.175f), 0.84f, 0.86f);
+        Assert.InRange(Play.Tilt("Test Player"), 130f, 140f);
+    }
 }
