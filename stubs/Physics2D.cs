@@ -1,6 +1,7 @@
 // Stand-in for Unity's 2D physics: colliders as axis-aligned boxes and circles, the queries the
 // scripts make, rigidbodies moved by gravity, forces and velocity, and collision messages. The only
-// collision response is a dynamic body pushed out of what has no dynamic body, with no bounce.
+// collision response is a dynamic body pushed out of what has no dynamic body, with friction and
+// no bounce.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -258,6 +259,9 @@ namespace UnityEngine
 
     public static class Physics2D
     {
+        /// <summary>The friction of Unity's default physics material.</summary>
+        private const float Friction = 0.4f;
+
         public static Vector2 gravity = new Vector2(0f, -9.81f);
         private static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
 
@@ -430,9 +434,10 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Moves the body out along the axis where the two boxes overlap least and takes away its
-        /// velocity into that surface, and its spin, which the contact stops. A one-way platform
-        /// pushes only up, and only a body whose bottom was at or above its top when the step began.
+        /// Moves the body out along the axis where the two boxes overlap least, takes away its
+        /// velocity into that surface, slows it along the surface by friction and stops its spin. A
+        /// one-way platform pushes only up, and only a body whose bottom was at or above its top when
+        /// the step began.
         /// </summary>
         private static void PushOut(Rigidbody2D body, Collider2D collider, Collider2D surface, float bottomBefore)
         {
@@ -468,7 +473,8 @@ namespace UnityEngine
             float into = Vector2.Dot(body.linearVelocity, normal);
             if (into < 0f)
             {
-                body.linearVelocity -= normal * into;
+                Vector2 along = body.linearVelocity - (normal * into);
+                body.linearVelocity = along.normalized * Math.Max(0f, along.magnitude + (Friction * into));
             }
 
             body.angularVelocity = 0f;

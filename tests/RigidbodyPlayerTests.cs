@@ -55,9 +55,12 @@ public class RigidbodyPlayerTests
         GameObject.Find("Wall Shooter").SetActive(false);
         Transform player = GameObject.Find("Test Player").transform;
         player.rotation = Quaternion.Euler(0f, 0f, 135f);
+        player.GetComponent<Rigidbody2D>().linearVelocity = new Vector2(3f, 0f);
         Play.Run(3f);
         // Upside down on a corner, the 0.8 box's centre is 0.28 below the pivot and the corner 0.57 below that.
         Assert.InRange(player.position.y - (-3f + 0.175f), 0.84f, 0.86f);
         Assert.InRange(Play.Tilt("Test Player"), 130f, 140f);
+        // Thrown sideways at 3, friction stops it within a unit instead of sliding it off the floor.
+        Assert.InRange(player.position.x, 0.5f, 1.5f);
     }
 }
