@@ -87,8 +87,8 @@ public sealed class SawHazard2D : MonoBehaviour
 
     private void Awake()
     {
-        // GetComponent returns null when no SpriteRenderer is present, and PlayHitSound
-        // dereferences it on every hit.
+        // GetComponent returns null when no SpriteRenderer is present; PlayHitSound then skips
+        // the sprite swap.
         spriteRenderer = GetComponent<SpriteRenderer>();
     }
 
@@ -214,7 +214,10 @@ public sealed class SawHazard2D : MonoBehaviour
             audioSource.PlayOneShot(hitSoundClip, hitSoundVolume);
         }
         // The sprite swaps to collisionSprite on every hit, even when no sound plays.
-        spriteRenderer.sprite = collisionSprite;
+        if (spriteRenderer != null)
+        {
+            spriteRenderer.sprite = collisionSprite;
+        }
     }
 
     private void Configure()

@@ -36,6 +36,12 @@ public class HazardTests
         var other = Play.Find<PogoJSPhysics>("Player 2");
         other.gameObject.layer = 0;
         Assert.False(saw.TryHitCustomPlayer(other));
+
+        // A saw without a SpriteRenderer lands its hit all the same.
+        var bare = new GameObject("Bare Saw").AddComponent<SawHazard2D>();
+        bare.transform.position = new Vector3(100f, 100f, 0f);
+        Play.Run(0f);
+        Assert.True(bare.TryHitCustomPlayer(pogo));
     }
 
     [Fact]
