@@ -185,7 +185,9 @@ public sealed class TestPlayerController2D : MonoBehaviour
         }
         else
         {
-            // A release that happens while airborne is dropped, not held until landing.
+            // A release that happens while airborne is dropped, not held until landing, and its
+            // charge is dropped with it.
+            if (releaseJumpRequested) currentCharge = 0f;
             releaseJumpRequested = false;
             if (tiltInput != 0f)
             {

@@ -23,8 +23,18 @@ public class RigidbodyPlayerTests
         Play.Keys.wKey.isPressed = false;
         Play.Run(0.3f);
         Assert.True(player.position.y > chargedY + 3f);
+        // A charge let go in the air is dropped, so a short tap after landing is a short jump.
+        Play.Keys.wKey.isPressed = true;
+        Play.Run(0.4f);
+        Play.Keys.wKey.isPressed = false;
         Play.Run(2.5f);
         Assert.InRange(player.position.y - floorTop, 1.5f, 2.5f);
+        Play.Keys.wKey.isPressed = true;
+        Play.Run(0.1f);
+        Play.Keys.wKey.isPressed = false;
+        Play.Run(0.3f);
+        Assert.True(player.position.y - floorTop < 8f);
+        Play.Run(2f);
 
         Play.Keys.aKey.isPressed = true;
         Play.Run(0f);
