@@ -371,13 +371,13 @@ public sealed class PogoJSPhysics : MonoBehaviour
             bodyRenderer.sprite = normalSprite;
         }
 
-        float stickDisplayLength = restLength;
+        float springTargetLength = restLength;
 
         // On the release step, the spring targets the full restLength rather than the compressed
         // length.
         if (charge > 0f && !hasJumpedThisFrame)
         {
-            stickDisplayLength = restLength - (charge * (restLength - minLength));
+            springTargetLength = restLength - (charge * (restLength - minLength));
         }
 
         vy -= gravity * dt;
@@ -522,7 +522,7 @@ public sealed class PogoJSPhysics : MonoBehaviour
                 // A Hooke spring toward the target length: positive when compressed, which pushes
                 // the body away from the foot. For example, (1.4 - 1.3) * 1000 = 100 velocity per
                 // second along -normal.
-                float correctionForce = (stickDisplayLength - dist) * springK;
+                float correctionForce = (springTargetLength - dist) * springK;
 
                 vx -= normalX * correctionForce * dt;
                 vy -= normalY * correctionForce * dt;
@@ -767,7 +767,7 @@ public sealed class PogoJSPhysics : MonoBehaviour
 
     private void ResolveCollisions(bool isUpPressed)
     {
-        bool hitRoof = false;
+        bool bodyRestsOnTop = false;
 
         float maxStableLandingRadians = maxStableLandingAngle * Mathf.Deg2Rad;
         // Only colliders within a 10×10 box around the body are considered, both for the body pass
@@ -850,8 +850,7 @@ public sealed class PogoJSPhysics : MonoBehaviour
 
                     pos += normal * penetration;
 
-                    // A normal that is mostly upward counts as standing on a surface. Despite its
-                    // name, hitRoof marks that the body is resting on top.
+                    // A normal that is mostly upward counts as the body resting on a surface.
                     if (normal.y > 0.5f)
                     {
                         if (vy < 0f)
@@ -860,7 +859,7 @@ public sealed class PogoJSPhysics : MonoBehaviour
                         }
 
                         vx *= groundFriction;
-                        hitRoof = true;
+                        bodyRestsOnTop = true;
                         TryTriggerCrumble(platform);
                     }
                     else if (normal.y < -0.5f)
@@ -933,17 +932,17 @@ public sealed class PogoJSPhysics : MonoBehaviour
         float currentNormAngle = GetNormalizedAngle();
 
         // Lying on the body at more than 1.2 rad, about 69°, forces the foot off.
-        if (hitRoof && Mathf.Abs(currentNormAngle) > 1.2f)
+        if (bodyRestsOnTop && Mathf.Abs(currentNormAngle) > 1.2f)
         {
             footLocked = false;
         }
 
-        if (hitRoof && !footLocked)
+        if (bodyRestsOnTop && !footLocked)
         {
             RecoverFromSideLanding(currentNormAngle, maxStableLandingRadians);
         }
 
-        if (hitRoof && !footLocked)
+        if (bodyRestsOnTop && !footLocked)
         {
             va -= Mathf.Sin(angle) * 3f * Time.fixedDeltaTime;
 
