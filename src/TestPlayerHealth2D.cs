@@ -44,10 +44,10 @@ public sealed class TestPlayerHealth2D : MonoBehaviour, IDamageReceiver2D
 
         // Any ID other than 1 makes player 1 the winner.
         int winner = (playerID == 1) ? 2 : 1;
-        GameOverManager gom = Object.FindAnyObjectByType<GameOverManager>();
-        if (gom != null)
+        GameOverManager gameOverManager = Object.FindAnyObjectByType<GameOverManager>();
+        if (gameOverManager != null)
         {
-            gom.ShowGameOver(winner);
+            gameOverManager.ShowGameOver(winner);
         }
         else
         {
