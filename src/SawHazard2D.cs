@@ -16,7 +16,7 @@ public sealed class SawHazard2D : MonoBehaviour
     /// The collider radius is twice the serialized radius, so radius 0.5 gives a hitbox radius of
     /// 1.
     /// </summary>
-    private const float ColliderRadiusFraction = 2f;
+    private const float ColliderRadiusMultiplier = 2f;
 
     [Header("Audio")]
     [SerializeField]
@@ -236,7 +236,7 @@ public sealed class SawHazard2D : MonoBehaviour
         }
 
         CircleCollider2D hitbox = GetComponent<CircleCollider2D>();
-        hitbox.radius = radius * ColliderRadiusFraction;
+        hitbox.radius = radius * ColliderRadiusMultiplier;
         hitbox.offset = Vector2.zero;
         hitbox.isTrigger = false;
 
