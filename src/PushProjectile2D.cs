@@ -220,10 +220,9 @@ public sealed class PushProjectile2D : MonoBehaviour
         projectileCollider.excludeLayers = new LayerMask { value = excludedLayers };
 
         // Set to Hazard layer too, so two projectiles also exclude each other.
-        int projectileLayer = LayerMask.NameToLayer(HazardLayer);
-        if (projectileLayer >= 0)
+        if (hazardLayer >= 0)
         {
-            gameObject.layer = projectileLayer;
+            gameObject.layer = hazardLayer;
         }
 
         int playerLayer = LayerMask.NameToLayer(PlayerLayer);
