@@ -179,11 +179,11 @@ public class LevelGenerator : MonoBehaviour
         {
             // Multiple saws alternate walls starting on the left; a single saw picks a side at
             // random.
-            bool leftWall = sawCount == 1 ? Random.value < 0.5f : i % 2 == 0;
+            bool onLeftWall = sawCount == 1 ? Random.value < 0.5f : i % 2 == 0;
             float yOffset = sawCount == 1
                 ? 0f
                 : Mathf.Lerp(-hazardVerticalJitter, hazardVerticalJitter, (float)i / (sawCount - 1));
-            Vector3 spawnPosition = new Vector3(GetWallHazardX(leftWall), centerY + yOffset, 0f);
+            Vector3 spawnPosition = new Vector3(GetWallHazardX(onLeftWall), centerY + yOffset, 0f);
 
             Instantiate(sawPrefab, spawnPosition, Quaternion.identity, transform);
         }
@@ -193,13 +193,13 @@ public class LevelGenerator : MonoBehaviour
     /// Returns the inner face of the wall offset inward by the inset; without a collider uses the
     /// wall's pivot; without a wall uses half the level width.
     /// </summary>
-    private float GetWallHazardX(bool leftWall)
+    private float GetWallHazardX(bool onLeftWall)
     {
-        GameObject wall = leftWall ? this.leftWall : rightWall;
+        GameObject wall = onLeftWall ? leftWall : rightWall;
         if (wall != null && wall.TryGetComponent(out Collider2D wallCollider))
         {
             Bounds bounds = wallCollider.bounds;
-            return leftWall ? bounds.max.x + hazardWallInset : bounds.min.x - hazardWallInset;
+            return onLeftWall ? bounds.max.x + hazardWallInset : bounds.min.x - hazardWallInset;
         }
 
         if (wall != null)
@@ -208,6 +208,6 @@ public class LevelGenerator : MonoBehaviour
         }
 
         float halfWidth = levelWidth * 0.5f;
-        return leftWall ? -halfWidth + hazardWallInset : halfWidth - hazardWallInset;
+        return onLeftWall ? -halfWidth + hazardWallInset : halfWidth - hazardWallInset;
     }
 }
