@@ -160,12 +160,12 @@ public sealed class WallShooter2D : MonoBehaviour
 
     private static PushProjectile2D CreateProjectile(Vector2 spawnPosition)
     {
-        var gameObject = new GameObject("Push Projectile 2D");
-        gameObject.transform.position = spawnPosition;
-        gameObject.AddComponent<SpriteRenderer>();
-        gameObject.AddComponent<Rigidbody2D>();
-        gameObject.AddComponent<BoxCollider2D>();
-        return gameObject.AddComponent<PushProjectile2D>();
+        var projectileObject = new GameObject("Push Projectile 2D");
+        projectileObject.transform.position = spawnPosition;
+        projectileObject.AddComponent<SpriteRenderer>();
+        projectileObject.AddComponent<Rigidbody2D>();
+        projectileObject.AddComponent<BoxCollider2D>();
+        return projectileObject.AddComponent<PushProjectile2D>();
     }
 
     private void OnDrawGizmosSelected()
