@@ -90,7 +90,7 @@ public sealed class TestPlayerController2D : MonoBehaviour
 
     private void FixedUpdate()
     {
-        Vector2 footPos = (Vector2)transform.position + (Vector2)(-transform.up * (colliderSize.y / 2));
+        Vector2 footPos = transform.position + (-transform.up * (colliderSize.y / 2));
         // The cast starts 0.5 above the foot so ground already touching the foot still registers.
         // That 0.5 is taken back off the hit distance below.
         Vector2 rayOrigin = footPos + (Vector2)transform.up * 0.5f;
@@ -201,10 +201,10 @@ public sealed class TestPlayerController2D : MonoBehaviour
     private void OnDrawGizmos()
     {
         // In edit mode the gizmo starts from the transform origin, not from the foot.
-        Vector2 footPos = (Vector2)transform.position;
+        Vector2 footPos = transform.position;
         if (Application.isPlaying)
         {
-            footPos = (Vector2)transform.position + (Vector2)(-transform.up * (colliderSize.y / 2));
+            footPos = transform.position + (-transform.up * (colliderSize.y / 2));
         }
 
         Vector2 dir = -transform.up;
