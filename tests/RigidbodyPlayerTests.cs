@@ -36,9 +36,13 @@ public class RigidbodyPlayerTests
         Assert.True(player.position.y - floorTop < 8f);
         Play.Run(2f);
 
+        // Held until a physics step has run on it: which frame that is depends on the step timing.
         Play.Keys.aKey.isPressed = true;
-        Play.Run(0f);
-        Play.Run(0f);
+        for (int frame = 0; frame < 10 && body.angularVelocity == 0f; frame++)
+        {
+            Play.Run(0f);
+        }
+
         Play.Keys.aKey.isPressed = false;
         Assert.True(body.angularVelocity > 100f);
 
