@@ -45,6 +45,18 @@ internal static class Play
         }
     }
 
+    /// <summary>
+    /// Frames, up to ten, until the body spins: a key or a tilt acts on the first physics step
+    /// after it, and which frame has that step depends on the step timing.
+    /// </summary>
+    public static void RunUntilSpinning(Rigidbody2D body)
+    {
+        for (int frame = 0; frame < 10 && body.angularVelocity == 0f; frame++)
+        {
+            Run(0f);
+        }
+    }
+
     public static void Click(string name)
     {
         Assert.True(EventSystem.Click(GameObject.Find(name)), "clicked " + name);

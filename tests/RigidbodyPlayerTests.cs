@@ -36,13 +36,8 @@ public class RigidbodyPlayerTests
         Assert.True(player.position.y - floorTop < 8f);
         Play.Run(2f);
 
-        // Held until a physics step has run on it: which frame that is depends on the step timing.
         Play.Keys.aKey.isPressed = true;
-        for (int frame = 0; frame < 10 && body.angularVelocity == 0f; frame++)
-        {
-            Play.Run(0f);
-        }
-
+        Play.RunUntilSpinning(body);
         Play.Keys.aKey.isPressed = false;
         Assert.True(body.angularVelocity > 100f);
 
@@ -53,11 +48,7 @@ public class RigidbodyPlayerTests
         player = GameObject.Find("Test Player").transform;
         body = player.GetComponent<Rigidbody2D>();
         player.rotation = Quaternion.Euler(0f, 0f, 2f);
-        for (int frame = 0; frame < 10 && body.angularVelocity == 0f; frame++)
-        {
-            Play.Run(0f);
-        }
-
+        Play.RunUntilSpinning(body);
         Assert.True(body.angularVelocity < 0f);
     }
 
